@@ -17,11 +17,12 @@ namespace WindowsFormsApplication1
         private Form1 f1;
         private int len;
         private SerialPort virtual_com;
-        private byte[] send_buffer = new byte[100];
+        // Room for the longest frame: 255 data bytes (see prepare_frame for the layout).
+        private byte[] send_buffer = new byte[4 + 3 + 255 + 2];
         /// <summary>
         /// Frame length so far; send_packet writes exactly this many bytes from send_buffer.
         /// </summary>
-        private byte cnt = 0;
+        private int cnt = 0;
         private UInt16 calc_crc = 0;
         private UInt16 calc_crc_recv = 0;
         private byte state_of_sync = 0;
@@ -76,7 +77,7 @@ namespace WindowsFormsApplication1
         public void prepare_frame(byte source_address, byte dest_address, request_type request, byte request2, byte data_len, byte[] message)
         {
             int ii;
-            byte bb;
+            int bb;
             frame_first_bytes(source_address, dest_address);
             send_buffer[cnt++] = (byte)request;
             send_buffer[cnt++] = request2;

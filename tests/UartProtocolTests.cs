@@ -40,6 +40,10 @@ namespace WindowsFormsApplication1.Tests
             uart.prepare_frame(5, 200, "abc");
             uart.send_packet();
             Assert.Equal(Cable.Frame(5, 200, "abc"), Cable.Read(peer, 12));
+            string longest = new string('x', 255);
+            uart.prepare_frame(5, 200, longest);
+            uart.send_packet();
+            Assert.Equal(Cable.Frame(5, 200, longest), Cable.Read(peer, 264));
         }
 
         [Fact]
