@@ -120,15 +120,15 @@ namespace WindowsFormsApplication1
             int intByteCount;
             SerialPort sp = (SerialPort)sender;
             intByteCount = sp.BytesToRead;
-            byte[] buffer1 = new byte[200];
-            sp.Read(buffer1, 0, sp.BytesToRead);
-            for (byte ii = 0; ii < intByteCount; ii++)
+            byte[] buffer1 = new byte[intByteCount];
+            intByteCount = sp.Read(buffer1, 0, intByteCount);
+            for (int ii = 0; ii < intByteCount; ii++)
             {
-                // A 0x0D counts as an acknowledgement only while no output is pending, and any
-                // 0x0D byte in the stream sets it, even inside a frame.
+                // A 0x0D counts as an acknowledgement only while no output is pending and no
+                // frame is being read, so a 0x0D in a frame's data or CRC is not one.
                 if (virtual_com.BytesToWrite == 0)
                 {
-                    if (buffer1[ii] == 0x0d) recv_packet1.is_ack = true;
+                    if (buffer1[ii] == 0x0d && state_of_sync < 2) recv_packet1.is_ack = true;
                 }
 
                 protocol_function_recv_int(buffer1[ii]);
@@ -207,6 +207,8 @@ namespace WindowsFormsApplication1
                         recv_packet1.packet_len = data_len;
                         ii = 0;
                         state_of_sync++;
+                        // With no data bytes the next byte is the CRC's high byte.
+                        if (data_len == 0) state_of_sync++;
                     }
                     else state_of_sync = 0;
                     break;
@@ -216,8 +218,6 @@ namespace WindowsFormsApplication1
                     // string.
                     recv_packet1.packet[ii] = 0;
                     calc_crc_recv = UpdateCRC(received_char, calc_crc_recv);
-                    // With data_len 0 the first byte is still taken as data, ii becomes 1 > 0, and
-                    // the frame is dropped.
                     if (ii == data_len) state_of_sync++;
                     else if (ii > data_len) state_of_sync = 0;
                     break;

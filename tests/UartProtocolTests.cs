@@ -58,6 +58,11 @@ namespace WindowsFormsApplication1.Tests
             Assert.Equal(5, packet.packet_len);
             Assert.Equal("hello", Encoding.ASCII.GetString(packet.packet, 0, 5));
             Assert.False(uart.get_packet().ok_flag);
+
+            Cable.Deliver(uart, peer, new byte[200].Concat(Cable.Frame(7, 9, "")).ToArray());
+            packet = uart.get_packet();
+            Assert.True(packet.ok_flag);
+            Assert.Equal(0, packet.packet_len);
         }
 
         [Fact]
@@ -85,6 +90,9 @@ namespace WindowsFormsApplication1.Tests
             Cable.Deliver(uart, peer, new byte[] { 0x0D });
             Assert.True(uart.is_ack(false));
             Assert.False(uart.is_ack(true));
+            Assert.False(uart.is_ack(false));
+            Cable.Deliver(uart, peer, Cable.Frame(1, 2, "a\rb"));
+            Assert.True(uart.get_packet().ok_flag);
             Assert.False(uart.is_ack(false));
         }
     }
