@@ -58,11 +58,11 @@ namespace WindowsFormsApplication1
             len = message.Length;
             Byte[] BA = new Byte[len];
             // GetBytes allocates its own array, so the array created above is replaced; non-ASCII
-            // characters become '?', keeping one byte per character so len matches the data
-            // length.
+            // characters become '?', and a surrogate pair may become a single '?', so the data
+            // length is taken from the bytes, not from len.
             BA = Encoding.ASCII.GetBytes(message);
             // Length is cast to byte, so a message over 255 characters gets a wrong length field.
-            prepare_frame(source_address, dest_address, reqtypee, 0, (byte)len, BA);
+            prepare_frame(source_address, dest_address, reqtypee, 0, (byte)BA.Length, BA);
         }
 
         public Boolean is_ack(Boolean reset) {
