@@ -31,7 +31,9 @@ namespace WindowsFormsApplication1
         public void add_text(String str)
         {
             // SelectionColor applies to text appended after it, so the colour must be set before
-            // each AppendText; resetting to black keeps the message itself uncoloured.
+            // each AppendText, with the caret moved to the end first so a user's selection is not
+            // coloured; resetting to black keeps the message itself uncoloured.
+            debug_memo.Select(debug_memo.TextLength, 0);
             debug_memo.SelectionColor = Color.Red;
             debug_memo.AppendText("["+DateTime.Now.ToLongTimeString()+"]");
             debug_memo.SelectionColor = Color.Black;

@@ -57,8 +57,7 @@ namespace WindowsFormsApplication1
         {
             uart.is_ack(true);
             uart.prepare_frame((byte)source_address.Value, (byte)dest_address.Value, message.Text);
-            uart.send_packet();
-            debugger.add_text("Wysłano: " + message.Text);
+            if (uart.send_packet()) debugger.add_text("Wysłano: " + message.Text);
         }
 
         private void terminal_button_Click(object sender, EventArgs e)

@@ -38,7 +38,10 @@ namespace WindowsFormsApplication1
         {
             f1 = forma;
         }
-        public void send_packet()
+        /// <summary>
+        /// Returns false, after showing an error, when the frame could not be written.
+        /// </summary>
+        public Boolean send_packet()
         {
             try
             {
@@ -49,7 +52,9 @@ namespace WindowsFormsApplication1
             catch
             {
                 MessageBox.Show("Error");
+                return false;
             }
+            return true;
         }
         public void reset_state_of_sync() { state_of_sync = 0; }
 
