@@ -15,7 +15,6 @@ namespace WindowsFormsApplication1
     public class uart_protocol
     {
         private Form1 f1;
-        private int len;
         private SerialPort virtual_com;
         // Room for the longest frame: 255 data bytes (see prepare_frame for the layout).
         private byte[] send_buffer = new byte[4 + 3 + 255 + 2];
@@ -59,15 +58,11 @@ namespace WindowsFormsApplication1
         public void reset_state_of_sync() { state_of_sync = 0; }
 
         public void prepare_frame(byte source_address, byte dest_address, string message) {
-            request_type reqtypee = request_type.send_string_msg;
-            len = message.Length;
-            Byte[] BA = new Byte[len];
-            // GetBytes allocates its own array, so the array created above is replaced; non-ASCII
-            // characters become '?', and a surrogate pair may become a single '?', so the data
-            // length is taken from the bytes, not from len.
-            BA = Encoding.ASCII.GetBytes(message);
+            // Non-ASCII characters become '?', and a surrogate pair may become a single '?', so the
+            // data length is taken from the bytes, not from message.Length.
+            Byte[] data = Encoding.ASCII.GetBytes(message);
             // Length is cast to byte, so a message over 255 characters gets a wrong length field.
-            prepare_frame(source_address, dest_address, reqtypee, 0, (byte)BA.Length, BA);
+            prepare_frame(source_address, dest_address, request_type.send_string_msg, 0, (byte)data.Length, data);
         }
 
         public Boolean is_ack(Boolean reset) {
@@ -102,8 +97,8 @@ namespace WindowsFormsApplication1
             cnt = 0;
             send_buffer[cnt++] = 0x3C;
             send_buffer[cnt++] = 0x3C;
-            send_buffer[cnt++] = (byte)source_address;
-            send_buffer[cnt++] = (byte)dest_address;
+            send_buffer[cnt++] = source_address;
+            send_buffer[cnt++] = dest_address;
         }
         /// <summary>
         /// Bytewise CRC-16 step with the same seed and shifts as the CCITT form; sender and
@@ -153,7 +148,6 @@ namespace WindowsFormsApplication1
 
         private void protocol_function_recv_int(byte received_char)
         {
-            byte cc;
             // ok_flag is cleared on every byte, so it is true only right after the final CRC byte
             // of a good frame.
             recv_packet1.ok_flag = false;
@@ -227,7 +221,6 @@ namespace WindowsFormsApplication1
                     else if (ii > data_len) state_of_sync = 0;
                     break;
                 case 8:
-                    cc = (byte)((calc_crc_recv >> 8) & 0xff);
                     // A mismatch on either CRC byte drops the frame silently and restarts from
                     // looking for sync.
                     if (received_char == ((calc_crc_recv >> 8) & 0xff)) state_of_sync++;
