@@ -25,7 +25,7 @@ namespace WindowsFormsApplication1
         private UInt16 calc_crc = 0;
         private UInt16 calc_crc_recv = 0;
         private byte state_of_sync = 0;
-        private byte ii = 0;
+        private byte data_index = 0;
         private byte data_len = 0;
         private recv_packet recv_packet1;
 
@@ -204,7 +204,7 @@ namespace WindowsFormsApplication1
                         calc_crc_recv = UpdateCRC(received_char, calc_crc_recv);
                         data_len = received_char;
                         recv_packet1.packet_len = data_len;
-                        ii = 0;
+                        data_index = 0;
                         state_of_sync++;
                         // With no data bytes the next byte is the CRC's high byte.
                         if (data_len == 0) state_of_sync++;
@@ -212,13 +212,13 @@ namespace WindowsFormsApplication1
                     else state_of_sync = 0;
                     break;
                 case 7: // read in packet
-                    recv_packet1.packet[ii++] = received_char;
+                    recv_packet1.packet[data_index++] = received_char;
                     // Writes a zero after the last byte so the data can be read as a terminated
                     // string.
-                    recv_packet1.packet[ii] = 0;
+                    recv_packet1.packet[data_index] = 0;
                     calc_crc_recv = UpdateCRC(received_char, calc_crc_recv);
-                    if (ii == data_len) state_of_sync++;
-                    else if (ii > data_len) state_of_sync = 0;
+                    if (data_index == data_len) state_of_sync++;
+                    else if (data_index > data_len) state_of_sync = 0;
                     break;
                 case 8:
                     // A mismatch on either CRC byte drops the frame silently and restarts from
